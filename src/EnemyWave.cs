@@ -56,11 +56,18 @@ public class EnemyWave : ScriptableObject
         enemyInfoIndex = 0;
         enemyInfoEnemyIndex = 0;
         enemyCount = 0;
+        timer = 0f;
+        waitintNextGroup = false;
         // The first enemy appears immediately; enemies must be non-empty and its first group have
         // quantity at least 1.
         activeEnemies[enemies[enemyInfoIndex]][enemyInfoEnemyIndex].gameObject.SetActive(true);
         enemyCount++;
         enemyInfoEnemyIndex++;
+        if (enemyInfoEnemyIndex >= activeEnemies[enemies[enemyInfoIndex]].Count)
+        {
+            waitintNextGroup = true;
+            enemyInfoEnemyIndex = 0;
+        }
     }
 
     public void Update()
