@@ -161,7 +161,7 @@ public static class Scenes
         return spine;
     }
 
-    private static EnemyWave Wave(params (Direction direction, int quantity)[] groups)
+    public static EnemyWave Wave(params (Direction direction, int quantity)[] groups)
     {
         EnemyWave wave = ScriptableObject.CreateInstance<EnemyWave>();
         wave.delay = 3;
