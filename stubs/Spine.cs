@@ -51,7 +51,7 @@ namespace Spine
     public class TrackEntry
     {
         public Animation Animation;
-        public bool Loop;
+        internal bool Loop;
         internal float time;
         internal bool ended;
     }

@@ -17,7 +17,6 @@ namespace UnityEngine
         // As in Unity, a destroyed object compares equal to null.
         public static bool operator ==(Object a, Object b) => ReferenceEquals(a, b) || (a is null ? Dead(b) : b is null && Dead(a));
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !Dead(o);
         public override bool Equals(object o) => base.Equals(o);
         public override int GetHashCode() => base.GetHashCode();
 
@@ -284,7 +283,6 @@ namespace UnityEngine
 
     public enum HideFlags
     {
-        None,
         HideInInspector
     }
 
