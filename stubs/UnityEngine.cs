@@ -36,7 +36,7 @@ namespace UnityEngine
         {
             GameObject copy = new GameObject(source.name);
             copy.transform.parent = parent;
-            copy.SetActive(source.activeSelf);
+            copy.active = source.active;
             foreach (Component component in source.components)
             {
                 Component target = component is Transform ? copy.transform : copy.Add(component.GetType());
@@ -71,7 +71,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        private bool active = true;
+        internal bool active = true;
         public HideFlags hideFlags;
 
         public GameObject(string name)
@@ -385,7 +385,7 @@ namespace UnityEngine
             building = true;
             Scenes[scene]();
             building = false;
-            objects.ToList().ForEach(Wake);
+            objects.Where(o => o.transform.parent is null).ToList().ForEach(Wake);
         }
 
         /// <summary>
