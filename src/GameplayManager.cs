@@ -61,6 +61,7 @@ public class GameplayManager : MonoBehaviour {
     {
         if (AudioListener.volume == 0)
         {
+            mute = true;
             volumen.sprite = volumenOff;
         }
         // Fades in from the cover image left in place by scene loading.
