@@ -25,7 +25,7 @@ public class EnemyWave : ScriptableObject
 
     private bool active;
     private bool finished;
-    private bool waitintNextGroup;
+    private bool waitingNextGroup;
     private int enemyInfoIndex;
     private int enemyInfoEnemyIndex;
     private int enemyCount;
@@ -57,7 +57,7 @@ public class EnemyWave : ScriptableObject
         enemyInfoEnemyIndex = 0;
         enemyCount = 0;
         timer = 0f;
-        waitintNextGroup = false;
+        waitingNextGroup = false;
         // The first enemy appears immediately; enemies must be non-empty and its first group have
         // quantity at least 1.
         activeEnemies[enemies[enemyInfoIndex]][enemyInfoEnemyIndex].gameObject.SetActive(true);
@@ -65,7 +65,7 @@ public class EnemyWave : ScriptableObject
         enemyInfoEnemyIndex++;
         if (enemyInfoEnemyIndex >= activeEnemies[enemies[enemyInfoIndex]].Count)
         {
-            waitintNextGroup = true;
+            waitingNextGroup = true;
             enemyInfoEnemyIndex = 0;
         }
     }
@@ -75,7 +75,7 @@ public class EnemyWave : ScriptableObject
         if (!finished)
         {
             timer += Time.deltaTime;
-            if (!waitintNextGroup)
+            if (!waitingNextGroup)
             {
                 // An enemy is released each time the group's interval passes, and the group
                 // completes after its last enemy.
@@ -87,7 +87,7 @@ public class EnemyWave : ScriptableObject
                     enemyInfoEnemyIndex++;
                     if (enemyInfoEnemyIndex >= activeEnemies[enemies[enemyInfoIndex]].Count)
                     {
-                        waitintNextGroup = true;
+                        waitingNextGroup = true;
                         enemyInfoEnemyIndex = 0;
                     }
                 }
@@ -98,7 +98,7 @@ public class EnemyWave : ScriptableObject
                 {
                     enemyInfoIndex++;
                     timer = 0f;
-                    waitintNextGroup = false;
+                    waitingNextGroup = false;
                     if (enemyInfoIndex >= enemies.Count)
                     {
                         finished = true;
