@@ -9,7 +9,7 @@ using DG.Tweening;
 public class Block : MonoBehaviour {
     static readonly string fallAnim = "fall";
     static readonly string idleAnim = "idle";
-    static readonly string brokenPrefix = "_broken";
+    static readonly string brokenSuffix = "_broken";
 
     public int hits = 2;
 
@@ -79,7 +79,7 @@ public class Block : MonoBehaviour {
         // each skin.
         if (hits == remainingHits)
         {
-            spine.Skeleton.SetSkin(spine.Skeleton.Skin.Name + brokenPrefix);
+            spine.Skeleton.SetSkin(spine.Skeleton.Skin.Name + brokenSuffix);
         }
         remainingHits--;
         if (remainingHits <= 0)
