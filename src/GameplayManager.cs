@@ -143,7 +143,7 @@ public class GameplayManager : MonoBehaviour {
         }
         // Health fraction scales a bar 3.5 units wide; the icon rides its right end, e.g. p = 0.5
         // gives x = 0.
-        float p = (float)tower.health / (float)tower.MaxHealth;
+        float p = (float)tower.health / tower.MaxHealth;
         healthBar.transform.localScale = new Vector3(p * 3.5f, 0.4f, 1f);
         rabbitIcon.transform.localPosition = new Vector3(p * 3.5f - 1.75f, 0.1f, 0f);
 
